@@ -573,6 +573,7 @@ namespace cob_to_php_cb_com
 
         public C_B()
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             return;
         }
     }

@@ -999,7 +999,7 @@ using System.Collections;
 					}
 				}
 				if(j==0 && main==1){
-					h3[cn2++]=ss;
+					h3[cn2++]=i;
 					hc2[i]=ss;
 				}
 			}
@@ -1078,7 +1078,7 @@ using System.Collections;
 						sw.WriteLine(str);
 					}
 					for(x=0;x<cn2;x++){
-						syor=(String) h3[x];
+						syor=(String) al[(int) h3[x]];
 						if(syor[0]!=' '){
 							syor="   "+syor;
 						}
