@@ -377,19 +377,25 @@ namespace cob_to_php_cb_com
         {
             StreamReader sr = new StreamReader(fnam, Encoding.GetEncoding("Shift_JIS"));
             string sx;
-            while ((sx = sr.ReadLine()) != null)
+            try
             {
-                if ((sx.IndexOf("procedure ") >= 0) && (sx.IndexOf(" division") >= 0)) break;
-                if (sx.Length > 1 && sx[0] == '^')
+                while ((sx = sr.ReadLine()) != null)
                 {
-                    if (sx[1] == '_')
+                    if ((sx.IndexOf("procedure ") >= 0) && (sx.IndexOf(" division") >= 0)) break;
+                    if (sx.Length > 1 && sx[0] == '^')
                     {
-                        perl_var_val(sx);
-                        continue;
+                        if (sx[1] == '_')
+                        {
+                            perl_var_val(sx);
+                            continue;
+                        }
                     }
                 }
             }
-            sr.Close();
+            finally
+            {
+                sr.Close();
+            }
             return;
         }
         static string[] Avar = new string[1000];

@@ -195,19 +195,14 @@ using System.Collections;
 					if(j==0){
 						array_chk2(ref ss);
 					}else{
-						yy=0;
-						// Split drops the empty trailing piece, so a closing quote at line end is
-						// put back by hand.
-						if(ss[ss.Length-1]=='"'){yy=1;}
-						// RemoveEmptyEntries also drops empty literals (""), which would shift the
-						// outside/inside alternation.
-						arry=ss.Split(new Char[] { '\"' }, StringSplitOptions.RemoveEmptyEntries);
+						// Empty pieces are kept, so even pieces stay outside quotes even with empty
+						// literals ("") or a quote at either end of the line.
+						arry=ss.Split(new Char[] { '\"' }, StringSplitOptions.None);
 						for(x=0;x<arry.Length;x=x+2){
 							array_chk2(ref arry[x]);
 							arry[x]=' '+arry[x]+' ';
 						}
 						del=string.Join("\"",arry);
-						if(yy==1){del+="\"";}
 						ss=del;
 					}
 				}else{
