@@ -140,7 +140,6 @@ using System.Collections;
 			int flag=0;
 			string[] arr1;
 			string[] arry;
-			int yy;
 			for(i=0;i<Apro_ix;i++){
 				ss=Apro[i];
 				if(ss==""){continue;}
