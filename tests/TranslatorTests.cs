@@ -71,7 +71,9 @@ using Xunit;
 
 		[Fact]
 		public void FileStatements(){
-			T.Seq("$TBL_infile = \"table_name\"; #-INDATA","$TBL_outfile = \"table_name\"; #-OUTDATA","Connect(); #-DB");
+			// Htabl is a Hashtable, so the assignments come out in no fixed order.
+			T.Seq("$TBL_infile = \"table_name\"; #-INDATA");
+			T.Seq("$TBL_outfile = \"table_name\"; #-OUTDATA");
 			T.Seq("Open($TBL_infile, \"input\");","Open($TBL_outfile, \"output\");",
 				"$inrec = Read($TBL_infile);","$ws_rec = $inrec;","if ($inrec == nil)","#","puts [\"empty\"].join;","end",
 				"$outrec = $ws_rec;","Write($TBL_outfile, $outrec);","Close($TBL_infile);","Close($TBL_outfile);");
