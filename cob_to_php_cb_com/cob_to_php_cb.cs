@@ -46,10 +46,8 @@ namespace cob_to_php_cb_com
         /// </summary>
         void Hdd_con_get(string var_name)
         {
-            string blk = "";
-            _Ocurs_set = _Oya = _Ocurs = _Redf = _Pic = _Lev = blk;
-            int imi = -1;
-            _Kes = _Keta = _Offs = imi;
+            _Ocurs_set = _Oya = _Ocurs = _Redf = _Pic = _Lev = "";
+            _Kes = _Keta = _Offs = -1;
 
             if (!(Hdd.ContainsKey(var_name)))
             {
@@ -432,11 +430,10 @@ namespace cob_to_php_cb_com
         /// </summary>
         public string Set_hdd_offset(string var, string val)
         {
-            string rt;
             if (var == "#")
             {
                 oya01_offset();
-                return rt = string.Format("{0:D5}", Aix);
+                return string.Format("{0:D5}", Aix);
             }
             if (Hdd.ContainsKey(var))
             {
@@ -447,8 +444,7 @@ namespace cob_to_php_cb_com
             int ap = Aix;
             Avar[Aix++] = var;
 
-            string rt1 = string.Format("{0:D5}", ap);
-            return rt1;
+            return string.Format("{0:D5}", ap);
 
         }
 
@@ -552,8 +548,7 @@ namespace cob_to_php_cb_com
             }
             string rixs = string.Format("{0:D7}",Rix);
 
-            string rt1 = blk +"|"+offsf+"|"+offst +"|"+rixs;
-            return (rt1);
+            return blk +"|"+offsf+"|"+offst +"|"+rixs;
         }
 
         /// <summary>
