@@ -162,7 +162,6 @@ using System.Collections;
 				}
 			}
 //----------------------------------------------------------------------------------
-			string del;
 			flag=0;
 			for(i=0;i<Apro_ix;i++){
 				ss=Apro[i];
@@ -201,8 +200,7 @@ using System.Collections;
 							array_chk2(ref arry[x]);
 							arry[x]=' '+arry[x]+' ';
 						}
-						del=string.Join("\"",arry);
-						ss=del;
+						ss=string.Join("\"",arry);
 					}
 				}else{
 					array_chk2(ref ss);
@@ -489,8 +487,7 @@ using System.Collections;
 					arr1[i-1]=arr1[i-1]+syor;
 				}
 			}
-			syor=String.Join(" ",arr1);
-			sx=syor;
+			sx=String.Join(" ",arr1);
 		}
 		//----------------------------------------------------------------------------------
 		public static bool IsDigitsOnly(string xx){
@@ -754,15 +751,13 @@ using System.Collections;
 		//----------------------------------------------------------------------------------
 		public static void perl_var_val(string sx){
 			string str="",str2="";
-			string[] arr,arr2,arr3;
+			string[] arr;
 			sx=sx.Remove(0,2);
 			arr=sx.Split(' ');
 			str=arr[0];
 			str2="";
 			if(sx.IndexOf("_^")>=0){
-				arr3=new string[]{"_^"};
-				arr2=arr[1].Split(arr3, StringSplitOptions.None);
-				str2=arr2[0];
+				str2=arr[1].Split(new string[]{"_^"}, StringSplitOptions.None)[0];
 			}else{
 				str2=arr[1];
 			}
@@ -829,7 +824,7 @@ using System.Collections;
 		}
 		//----------------------------------------------------------------------------------
 		public static void Ftext_h(string file,string kbn){
-			string ss="",syor="",syor2="",str="",s="";
+			string ss="",syor="",syor2="";
 			int i=0,j=0,x=0,cn=0,cn2=0;
 			StreamWriter sw=new StreamWriter(file, false, Encoding.GetEncoding("Shift_JIS"));
 			for(i=0;i<ProgramState.Pcnt;i++){
@@ -846,27 +841,15 @@ using System.Collections;
 			//---------------------------------------------------
 			StreamReader srd=new StreamReader(file, Encoding.GetEncoding("Shift_JIS"));
 			StreamWriter sw2=new StreamWriter("cobtophp_wot.txt", false, Encoding.GetEncoding("Shift_JIS"));
-			str="# -*- coding: cp932 -*-";
-			sw2.WriteLine(str);
-			str="###################################################################";
-			sw2.WriteLine(str);
-			str="# "+file;
-			sw2.WriteLine(str);
-			str="###################################################################";
-			sw2.WriteLine(str);
-			str="load 'C_B.rb';";
-			sw2.WriteLine(str);
-			str="load 'P_D.rb';";
-			sw2.WriteLine(str);
-			str=file;
-			str=str.Replace(".rb","");
-			str+="_dd.rb";
-			str="load '"+str+"';";
-			sw2.WriteLine(str);
-			str=" ";
-			sw2.WriteLine(str);
-			str="######## _main_ ###################################################";
-			sw2.WriteLine(str);
+			sw2.WriteLine("# -*- coding: cp932 -*-");
+			sw2.WriteLine("###################################################################");
+			sw2.WriteLine("# "+file);
+			sw2.WriteLine("###################################################################");
+			sw2.WriteLine("load 'C_B.rb';");
+			sw2.WriteLine("load 'P_D.rb';");
+			sw2.WriteLine("load '"+file.Replace(".rb","")+"_dd.rb';");
+			sw2.WriteLine(" ");
+			sw2.WriteLine("######## _main_ ###################################################");
 			string cstr="";
 			while(true){
 				ss=srd.ReadLine();
@@ -892,9 +875,7 @@ using System.Collections;
 				syor=ss.TrimStart();
 				if(syor[0]=='i'){
 					if(syor.IndexOf("//exit")>=0){
-						syor="   #exit";
-						s=syor;
-						sw2.WriteLine(s);
+						sw2.WriteLine("   #exit");
 						continue;
 					}
 				}
@@ -906,8 +887,7 @@ using System.Collections;
 					j=0;
 					cstr="";
 				}else{
-					cstr="";
-					cstr=cstr.PadLeft(3*j,' ');
+					cstr="".PadLeft(3*j,' ');
 				}
 				ss=ss.TrimStart(null);
 				ss=cstr+ss;
@@ -1008,8 +988,7 @@ using System.Collections;
 				// or elsif is only commented so the if chain continues.
 				if(syor[0]=='_' && syor[syor.Length-1]==':'){
 					j=ss.IndexOf("_");
-					cstr="";
-					cstr=cstr.PadLeft(j,' ');
+					cstr="".PadLeft(j,' ');
 					ss=cstr+'#'+syor;
 					al[i]=ss;
 					continue;
@@ -1046,30 +1025,22 @@ using System.Collections;
 					sw.WriteLine(ss);
 				}
 				if(ss[0]=='#' && ss.IndexOf(" _main_ ")>=0){
-					str="def Main()";
-					sw.WriteLine(str);
-					str="";
-					sw.WriteLine(str);
-					str="   Value_set();";
-					sw.WriteLine(str);
-					str="";
-					sw.WriteLine(str);
+					sw.WriteLine("def Main()");
+					sw.WriteLine("");
+					sw.WriteLine("   Value_set();");
+					sw.WriteLine("");
 					// One assignment of a placeholder table name is emitted per table, and
 					// Connect/UnConnect wrap Main only when at least one table exists.
 					foreach(string key4 in ProgramState.Htabl.Keys){
 						if(j==0){
-						str="   #-DB テーブル名をセット";
-						sw.WriteLine(str);j=1;
+						sw.WriteLine("   #-DB テーブル名をセット");j=1;
 						}
 						syor=(String) ProgramState.Htabl[key4];
-						str="   "+syor+" = \"table_name\"; #-"+key4;
-						sw.WriteLine(str);
+						sw.WriteLine("   "+syor+" = \"table_name\"; #-"+key4);
 					}
 					if(j==1){
-						str="   Connect(); #-DB";
-						sw.WriteLine(str);
-						str="";
-						sw.WriteLine(str);
+						sw.WriteLine("   Connect(); #-DB");
+						sw.WriteLine("");
 					}
 					for(x=0;x<cn2;x++){
 						syor=(String) al[(int) h3[x]];
@@ -1084,19 +1055,14 @@ using System.Collections;
 						sw.WriteLine(syor);
 					}
 					if(j==1){
-						str="   UnConnect(); #-DB";
-						sw.WriteLine(str);
+						sw.WriteLine("   UnConnect(); #-DB");
 					}
-					str="end";
-					sw.WriteLine(str);
-					str="###################################################################";
-					sw.WriteLine(str);
+					sw.WriteLine("end");
+					sw.WriteLine("###################################################################");
 				}
 			}
-			str="###################################################################";
-			sw.WriteLine(str);
-			str=" \r\nMain();";
-			sw.WriteLine(str);
+			sw.WriteLine("###################################################################");
+			sw.WriteLine(" \r\nMain();");
 			sw.Close();
 			File.Delete("cobtophp_wot.txt");
 		}
@@ -1128,12 +1094,10 @@ System.Console.WriteLine("Fread ERR! "+sx);Environment.Exit(0);
 		//----------------------------------------------------------------------------------
 		public static int Fwrite(string kbn,string kbn2, string sx){
 			if(Out_F=="file"){
-				int sts=Fwrite_f(kbn,kbn2,sx);
-				return sts;
+				return Fwrite_f(kbn,kbn2,sx);
 			}
 			if(Out_F=="hash"){
-				int sts=Fwrite_h(kbn,kbn2,sx);
-				return sts;
+				return Fwrite_h(kbn,kbn2,sx);
 			}
 			return 0;
 		}
@@ -1143,8 +1107,6 @@ System.Console.WriteLine("Fread ERR! "+sx);Environment.Exit(0);
 				Out_F_sw=new StreamWriter(Out_F_file, false, Encoding.GetEncoding("Shift_JIS"));
 				Out_F_open=1;
 			}
-			int sts=0;
-			sts+=1;
 			if(sx.IndexOf("\"")>=0){
 				sx=sx.Replace("\"","\\\"");
 			}
@@ -1152,7 +1114,7 @@ System.Console.WriteLine("Fread ERR! "+sx);Environment.Exit(0);
 				sx=sx.Replace("~"," ");
 			}
 			Out_F_sw.Write(sx+Out_F_sw.NewLine);
-			return sts;
+			return 1;
 		}
 		//----------------------------------------------------------------------------------
 		public static int Fwrite_h(string kbn,string kbn2, string sx){
